@@ -37,8 +37,10 @@ namespace com.jalnotro.diagnostics
 		// connectors.
 		InitializeComponent();
 		InitialiseActions();
-		InitialiseConnectors();
-		InitialiseDefaults();
+		if (InitialiseConnectors())
+		{
+			InitialiseDefaults();
+		}
         }
 
 	private void RunPreloadChecks()
@@ -54,20 +56,22 @@ namespace com.jalnotro.diagnostics
 			com.jalnotro.diagnostics.actions.CreateSupportPackageAction.runAction);
 	}
 
-	private void InitialiseConnectors()
+	private bool InitialiseConnectors()
 	{
-	    // If any connector constructor throws, its message is shown and the application is asked
-	    // to exit with code 2.
+	    // If any connector constructor throws, its message is shown, the application is asked
+	    // to exit with code 2 and false is returned, so the defaults are not read.
 	    try
 	    {
 		logConnector = new LogConnector();
 		startupIniConnector = new StartupIniConnector();
 		cacheConnector = new CacheConnector();
+		return true;
 	    }
 	    catch (Exception e)
 	    {
 		System.Windows.MessageBox.Show(e.Message);
 		System.Windows.Application.Current.Shutdown(2);
+		return false;
 	    }	    
 	}
 

@@ -163,7 +163,8 @@ namespace com.jalnotro.diagnostics
 	public static bool isiMM7Running()
 	{
 		// If the application is running, it is asked to close. The check repeats once a second for
-		// up to 5 tries, then a final check shows the message.
+		// up to 5 tries, then a final check shows the message. If the request can't be made, the
+		// final check runs at once.
 		if ( isiMM7Running(false) ) 
 		{
 			if (startupIniConnector.tryCloseIMM()) 
@@ -180,6 +181,7 @@ namespace com.jalnotro.diagnostics
                                }
                                return isiMM7Running(true);
 			}
+			return isiMM7Running(true);
 		}
 		return false;
 	}

@@ -80,20 +80,30 @@ namespace com.jalnotro.diagnostics.actions
                 return;
             }
             ZipFile zf = ZipFile.Create(outputFile);
-            zf.BeginUpdate();
-
-            for (int i = 0; i < files.Count; i++)
+            try
             {
-		// file name only
-		int file_index = files[i].LastIndexOf("\\");
-		// Each entry goes under a "logs" folder in the zip by file name only, so
-		// "...\logs\app.log" becomes "logs\app.log".
-		string file = "logs" + Path.DirectorySeparatorChar + files[i].Substring(file_index + 1);
-                System.Console.WriteLine(file);
-                zf.Add(files[i], file); 
+                zf.BeginUpdate();
+
+                for (int i = 0; i < files.Count; i++)
+                {
+		    // file name only
+		    int file_index = files[i].LastIndexOf("\\");
+		    // Each entry goes under a "logs" folder in the zip by file name only, so
+		    // "...\logs\app.log" becomes "logs\app.log".
+		    string file = "logs" + Path.DirectorySeparatorChar + files[i].Substring(file_index + 1);
+                    System.Console.WriteLine(file);
+                    zf.Add(files[i], file); 
+                }
+                // Nothing is written to the archive until this commit.
+                zf.CommitUpdate();
             }
-            // Nothing is written to the archive until this commit.
-            zf.CommitUpdate();
+            catch
+            {
+                // A failed package is closed and removed, so no partial zip is left.
+                zf.Close();
+                File.Delete(outputFile);
+                throw;
+            }
             zf.Close();
         }
     }

@@ -46,8 +46,7 @@ namespace com.jalnotro.diagnostics.connectors
 
 	private void clearFolder(string folder)
 	{
-		// Any exception during deletion is swallowed without a message, and part of the folder may
-		// remain.
+		// Any exception during deletion is shown as a message, and part of the folder may remain.
 		try
 		{
 			if (Directory.Exists(folder))
@@ -64,7 +63,7 @@ namespace com.jalnotro.diagnostics.connectors
 		}
 		catch (Exception e)
 		{
-
+		    MessageBox.Show(e.Message);
 		}
 	}
     }

@@ -170,11 +170,11 @@ namespace com.jalnotro.diagnostics.connectors
             {
                 if (isInDebug)
                 {
-                    logSize = DEFAULT_LOG_SIZE;
+                    logSize = DEBUG_LOG_SIZE;
                 }
                 else
                 {
-                    logSize = DEBUG_LOG_SIZE;
+                    logSize = DEFAULT_LOG_SIZE;
                 }
             }
         }

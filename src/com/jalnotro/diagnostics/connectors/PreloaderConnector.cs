@@ -122,11 +122,12 @@ namespace com.jalnotro.diagnostics.connectors
             {
                 Process.Start(this.preloader_exe, "-s");
                 // Set only if Process.Start did not throw. Any failure leaves it false, so nothing
-                // is restarted later.
+                // is restarted later, and is passed on so the window warns the user.
                 this.preloader_stopped = true;
             }
             catch (Exception e)
             {
+                throw;
             }
         }
 
@@ -134,7 +135,7 @@ namespace com.jalnotro.diagnostics.connectors
         {
             if (this.deleted_running_file != null && !File.Exists(this.deleted_running_file))
             {
-                File.Create(this.deleted_running_file);
+                File.Create(this.deleted_running_file).Close();
             }
 
             if (this.preloader_stopped)

@@ -179,7 +179,6 @@ namespace com.jalnotro.diagnostics
                                        if (!isiMM7Running(false))
                                        { return false; }
                                }
-                               return isiMM7Running(true);
 			}
 			return isiMM7Running(true);
 		}

@@ -118,17 +118,10 @@ namespace com.jalnotro.diagnostics.connectors
 
         private void stopPreloader()
         {
-            try
-            {
-                Process.Start(this.preloader_exe, "-s");
-                // Set only if Process.Start did not throw. Any failure leaves it false, so nothing
-                // is restarted later, and is passed on so the window warns the user.
-                this.preloader_stopped = true;
-            }
-            catch (Exception e)
-            {
-                throw;
-            }
+            Process.Start(this.preloader_exe, "-s");
+            // Set only if Process.Start did not throw. Any failure leaves it false, so nothing
+            // is restarted later, and is passed on so the window warns the user.
+            this.preloader_stopped = true;
         }
 
         public void restorePreloaderState()

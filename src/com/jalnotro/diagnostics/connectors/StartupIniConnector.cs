@@ -69,14 +69,10 @@ namespace com.jalnotro.diagnostics.connectors
             if (this.currentStartupIniFileContents == null)
             { throw new Exception("Current config file has not been loaded"); }
 
-            int begin_index = this.currentStartupIniFileContents.IndexOf("-Xmx");
-            int end_index = this.currentStartupIniFileContents.IndexOf("M", begin_index + 4);
-
 	    // With initial 512 and current 1024, every "-Xmx512M" becomes "-Xmx1024M". Any other
 	    // spelling, such as "-Xmx0512M", is left unchanged.
 	    string replace_me = "-Xmx" + this.initialMemoryAllowance + "M";
 	    string replace_with = "-Xmx" + this.currentMemoryAllowance + "M";
-	    int index = this.currentStartupIniFileContents.IndexOf(replace_me);
 	    this.currentStartupIniFileContents = this.currentStartupIniFileContents.Replace(replace_me, replace_with);
 			
 	    // Updated so the next change matches the new text.

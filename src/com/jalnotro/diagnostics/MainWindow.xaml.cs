@@ -194,11 +194,11 @@ namespace com.jalnotro.diagnostics
 	    bool result = false;
 	    try
 	    {
-	        string prefix = "iMindMap 7";
+	        string processName = "iMindMap 7";
 		System.Diagnostics.Process[] processes = System.Diagnostics.Process.GetProcesses();
 		foreach(Process p in processes)
 		{
-		    if (p.ProcessName.Equals(prefix))
+		    if (p.ProcessName.Equals(processName))
 		    { 
                 	result = true;
 			break;

@@ -24,7 +24,7 @@ namespace com.jalnotro.diagnostics.connectors
         private static int DEBUG_LOG_SIZE = 4096;
 
         private string log_dir;
-        private string log_preferences_dir;
+        private string log_preferences_file;
         private List<string> logFiles;
         private string loadedLoggerConfig;
         private bool isInDebug;
@@ -118,7 +118,7 @@ namespace com.jalnotro.diagnostics.connectors
         {
             if (File.Exists(install_dir + Path.DirectorySeparatorChar + LOGGER_PREFERENCES_NAME))
             {
-                log_preferences_dir = install_dir + Path.DirectorySeparatorChar + LOGGER_PREFERENCES_NAME;
+                log_preferences_file = install_dir + Path.DirectorySeparatorChar + LOGGER_PREFERENCES_NAME;
             }
             else
             {
@@ -128,14 +128,14 @@ namespace com.jalnotro.diagnostics.connectors
 
         private void LoadLoggerConfig()
         {
-            TextReader tr = new StreamReader(log_preferences_dir);
+            TextReader tr = new StreamReader(log_preferences_file);
             loadedLoggerConfig = tr.ReadToEnd();
             tr.Close();
         }
 
         private void SaveLoggerConfig()
         {
-            TextWriter tw = new StreamWriter(log_preferences_dir, false);
+            TextWriter tw = new StreamWriter(log_preferences_file, false);
             tw.Write(loadedLoggerConfig);
             tw.Close();
         }

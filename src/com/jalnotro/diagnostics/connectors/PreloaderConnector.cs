@@ -61,12 +61,12 @@ namespace com.jalnotro.diagnostics.connectors
 
         private bool isPreloaderProcessRunning()
         {
-            string prefix = "iMindMap7_Preloader";
+            string processName = "iMindMap7_Preloader";
             Process[] processes = System.Diagnostics.Process.GetProcesses();
             foreach (Process p in processes)
             {
                 // This is an exact match on the process name, which carries no ".exe" extension.
-                if (p.ProcessName.Equals(prefix))
+                if (p.ProcessName.Equals(processName))
                 {
                     return true;
                 }

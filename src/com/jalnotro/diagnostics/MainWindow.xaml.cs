@@ -83,7 +83,7 @@ namespace com.jalnotro.diagnostics
 		this.checkBoxLogDebugMode.IsChecked = logConnector.DebugMode;
 	}
 
-	private void memorySlideButton_Click(object sender, System.Windows.RoutedEventArgs e)
+	private void memorySaveButton_Click(object sender, System.Windows.RoutedEventArgs e)
 	{
 	    try
 	    {
@@ -119,7 +119,7 @@ namespace com.jalnotro.diagnostics
 		{ return; }
 		try
 		{
-		    cacheConnector.ClearCache(this.checkBox2.IsChecked.Value);
+		    cacheConnector.ClearCache(this.checkBoxFullClear.IsChecked.Value);
 		}
 		catch (Exception ex)
 		{ System.Windows.MessageBox.Show(ex.Message); }
